@@ -1,0 +1,9 @@
+using System;
+
+namespace TalroLin.IPC
+{
+    public class MessageReceivedEventArgs : EventArgs
+    {
+        public string MessageData { get; set; }
+    }
+}

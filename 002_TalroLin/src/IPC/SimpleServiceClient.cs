@@ -1,0 +1,9 @@
+namespace TalroLin.IPC
+{
+    class SimpleServiceClient : ISimpleCallback
+    {
+        public void SendCallbackMessage(string message)
+        {
+        }
+    }
+}
