@@ -60,7 +60,7 @@ namespace TalroLin
                 message, 
                 caption, 
                 MessageBoxButtons.YesNo, 
-                MessageBoxIcon.Question) == DialogResult.Yes) return;
+                MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes) return;
             e.Cancel = true;
         }
 

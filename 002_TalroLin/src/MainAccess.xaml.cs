@@ -81,6 +81,7 @@ namespace TalroLin
         {
             RemoveCredentials();
             InitializeComponent();
+            SwitchLanguage();
             DataComp.Visibility = Visibility.Hidden;
             BorderComp.Visibility = Visibility.Hidden;
             if (_status) return;

@@ -38,6 +38,11 @@ namespace TalroLin
         /// <summary>
         /// IPC timed out waiting for an answer
         /// </summary>
-        AnswerTimeout
+        AnswerTimeout,
+
+        /// <summary>
+        /// The connection helper closed the forwarder for this pipe
+        /// </summary>
+        Disconnected
     }
 }

@@ -1,0 +1,10 @@
+using System;
+
+namespace TalroLin
+{
+    public class LoginEventArgs : EventArgs
+    {
+        public string Email;
+        public string Password;
+    }
+}
