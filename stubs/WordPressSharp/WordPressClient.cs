@@ -51,7 +51,12 @@ namespace WordPressSharp
 
         public Group[] GetGroups()
         {
-            return Account().Elements("Group")
+            return Groups(Account());
+        }
+
+        private static Group[] Groups(XElement account)
+        {
+            return account.Elements("Group")
                 .Select(g => new Group { groupID = (string)g.Attribute("Id"), groupName = (string)g.Attribute("Name") })
                 .ToArray();
         }
@@ -61,8 +66,9 @@ namespace WordPressSharp
         /// </summary>
         public Computer[] GetComputers(string userId, bool withDetails)
         {
-            var groups = GetGroups();
-            return Account().Elements("Computer").Select(c => new Computer
+            var account = Account();
+            var groups = Groups(account);
+            return account.Elements("Computer").Select(c => new Computer
             {
                 Id = (string)c.Attribute("Id"),
                 ComputerName = (string)c.Attribute("Name"),
