@@ -50,13 +50,13 @@ namespace TalroLin
             var computers = (args.ComputerList ?? new Computer[0]).Where(c =>
                 (online == null || c.Online == online) &&
                 (string.IsNullOrEmpty(search) ||
-                 (c.ComputerName ?? "").IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+                 (c.ComputerName ?? "").IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0))
+                .ToLookup(c => groups.Any(g => g.groupID == c.GroupId) ? c.GroupId : DefaultGroupId);
             var nodes = new List<ComputerData>();
             foreach (var group in groups)
             {
                 var node = new ComputerData { Name = group.groupName };
-                foreach (var computer in computers.Where(c =>
-                             (groups.Any(g => g.groupID == c.GroupId) ? c.GroupId : DefaultGroupId) == group.groupID))
+                foreach (var computer in computers[group.groupID])
                     node.Computerss.Add(new PC { Name = computer.ComputerName, Online = computer.Online, Computer = computer });
                 if (node.Computerss.Count > 0) nodes.Add(node);
             }
