@@ -2,9 +2,9 @@
  * Signs the user in from an e-mail field and a password field. The Login button rejects empty
  * input, sets Shutdown and raises LoginAttempt with both values, and the subscribers do the actual
  * sign-in. Because the event runs synchronously, exceptions from subscribers land in the button
- * handler's catch blocks. Closing the window asks for confirmation unless Shutdown is set. While a
- * field is empty it shows a gray hint drawn by a brush resource, and LocalizeWindow replaces the
- * label, button and hint texts with resource strings.
+ * handler's catch blocks, which clear Shutdown again. Closing the window asks for confirmation
+ * unless Shutdown is set. While a field is empty it shows a gray hint drawn by a brush resource,
+ * and LocalizeWindow replaces the label, button and hint texts with resource strings.
  */
 using System;
 using System.Windows;
@@ -94,12 +94,14 @@ namespace TalroLin
             }
             catch (XmlRpcFaultException)
             {
+                Shutdown = false;
                 // An XML-RPC fault thrown by a subscriber is shown as a login-information error;
                 // any other exception shows its own message.
                 MessageBox.Show(Properties.Resources.ClientArea_button_Click_Error_in_login_information__, "Error ", MessageBoxButtons.OK, MessageBoxIcon.Hand, System.Windows.Forms.MessageBoxDefaultButton.Button1);
             }
             catch (Exception ex)
             {
+                Shutdown = false;
                 MessageBox.Show(ex.Message);
             }
         }

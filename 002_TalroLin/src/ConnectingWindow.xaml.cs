@@ -52,9 +52,13 @@ namespace TalroLin {
         }
 
         public void ShowWindow() {
-            if (!IsVisible) {
-                Dispatcher.Invoke(new Action(Show));
-            }
+            Dispatcher.Invoke(new Action(() => {
+                if (!IsVisible) {
+                    // A window hidden after a Cancel click is shown again with its button enabled.
+                    CancelButton.IsEnabled = true;
+                    Show();
+                }
+            }));
         }
 
         public void UpdateStatus(PipeStatus status) {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -438,7 +439,7 @@ namespace TalroLin
             var count = windows.Count;
             if(count == 0)
                 return;
-            var owindows = windows[0] as ClientArea;
+            var owindows = windows.OfType<ClientArea>().FirstOrDefault();
             if (owindows != null)
                 owindows.LocalizeWindow();
         }
@@ -463,7 +464,7 @@ namespace TalroLin
             var count = windows.Count;
             if(count == 0)
                 return;
-            var owindows = windows[0] as OptionsWindow;
+            var owindows = sender as OptionsWindow;
             _lang = owindows != null ? owindows.language : null;
             if (_lang == null) return;
             Thread.CurrentThread.CurrentUICulture = _lang;

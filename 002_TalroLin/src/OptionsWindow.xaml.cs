@@ -253,14 +253,25 @@ namespace TalroLin
                     Arguments = "import \"" + regFilePath + "\" /reg:32"
                 }
             };
-            proxy.Exited += (s, e) => DeleteFileQuietly(regFilePath);
+            proxy.Exited += (s, e) =>
+            {
+                DeleteFileQuietly(regFilePath);
+                proxy.Dispose();
+            };
             try
             {
                 proxy.Start();
             }
+            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            {
+                // ERROR_CANCELLED: the user declined the elevation prompt; the settings stay saved.
+                DeleteFileQuietly(regFilePath);
+                proxy.Dispose();
+            }
             catch
             {
                 DeleteFileQuietly(regFilePath);
+                proxy.Dispose();
                 throw;
             }
         }

@@ -62,9 +62,7 @@ namespace TalroLin
                     _connectingWindow.Show();
                 });
            
-            Task.Factory.StartNew(() => {
-                _log = NLog.LogManager.GetLogger("Pipe");
-            });
+            _log = NLog.LogManager.GetLogger("Pipe");
             
             _ipcWriter = ipcWriter;
             _connectionType = connType;
@@ -147,9 +145,9 @@ namespace TalroLin
                         _connTimer = new Timer { AutoReset = false, Interval = 60000 };
                         _connTimer.Elapsed += IceRestartTimeout;
                         _connTimer.Start();
+                        ((StandardInputWriter)_ipcWriter).ReconnectPipe(RemoteJid + _ending);
+                        _log.Warn("reconnect sent");
                     }
-                    ((StandardInputWriter)_ipcWriter).ReconnectPipe(RemoteJid + _ending);
-                    _log.Warn("reconnect sent");
                     break;
             }
         }

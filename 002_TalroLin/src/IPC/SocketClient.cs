@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using NLog;
 
 namespace TalroLin.IPC
@@ -46,7 +47,7 @@ namespace TalroLin.IPC
             _client.Connect("localhost", 5000);
             CreateStreams();
 
-            ServerCommunication();
+            new Thread(ServerCommunication) { IsBackground = true }.Start();
         }
 
         public void CreateStreams()
@@ -54,14 +55,13 @@ namespace TalroLin.IPC
             _s = _client.GetStream();
             _sr = new StreamReader(_s);
             _sw = new StreamWriter(_s);
+            _sw.AutoFlush = true;
         }
 
         public void ServerCommunication()
         {
             try
             {
-                _sw.AutoFlush = true;
-
                 var mrea = new MessageReceivedEventArgs();
 
                 while (!_sr.EndOfStream)

@@ -87,7 +87,7 @@ namespace TalroLin.IPC
             var client = (TcpClient) obj;
 
             var sWriter = new StreamWriter(client.GetStream(), Encoding.ASCII);
-            _writerlist.Add(sWriter);
+            lock (_writerlist) _writerlist.Add(sWriter);
 
             var sReader = new StreamReader(client.GetStream(), Encoding.ASCII);
             var mrea = new MessageReceivedEventArgs();
@@ -114,6 +114,11 @@ namespace TalroLin.IPC
             catch (Exception e)
             {
                 _log.Debug("Exception when reading lines" + e.Message);
+            }
+            finally
+            {
+                lock (_writerlist) _writerlist.Remove(sWriter);
+                client.Close();
             }
         }
 
@@ -151,30 +156,33 @@ namespace TalroLin.IPC
 
         public void BroadcastWrite(string message)
         {
-            var invalidClients = new List<StreamWriter>();
-            foreach (StreamWriter w in _writerlist)
+            lock (_writerlist)
             {
-                try
+                var invalidClients = new List<StreamWriter>();
+                foreach (StreamWriter w in _writerlist)
                 {
-                    w.WriteLine(message);
-                    w.Flush();
+                    try
+                    {
+                        w.WriteLine(message);
+                        w.Flush();
+                    }
+                    catch (Exception e)
+                    {
+                        _log.Debug("Exception when writing to client");
+                        //writer is broken and needs to be removed
+                        invalidClients.Add(w);
+                    }
                 }
-                catch (Exception e)
-                {
-                    _log.Debug("Exception when writing to client");
-                    //writer is broken and needs to be removed
-                    invalidClients.Add(w);
-                }
-            }
 
-            foreach (StreamWriter badWriter in invalidClients)
-            {
-                try
+                foreach (StreamWriter badWriter in invalidClients)
                 {
-                    _writerlist.Remove(badWriter);
-                }
-                catch
-                {
+                    try
+                    {
+                        _writerlist.Remove(badWriter);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
         }

@@ -25,7 +25,6 @@ namespace TalroLin.Signalling
         private const int KPortDefault = 5222;
         private const int KPortBackup = 80;
 
-        private int _sendAttempt;
         private const int MaxSendAttempts = 3;
         private const int KSessionTimeout = 10000;
         private const string KHostname = "chathub.example";
@@ -38,6 +37,7 @@ namespace TalroLin.Signalling
         private NLog.Logger _log = LogManager.GetLogger("Signal");
 
         private XmppClient _client;
+        private readonly object _clientLock = new object();
 
         public XmppSignalling(string username, string password)
         {
@@ -136,6 +136,7 @@ namespace TalroLin.Signalling
             }
 
             _client.Message += _client_Message;
+            _client.Error += _client_Error;
             _client.DebugStanzas = true;
             _log.Info("Connected client sucessfully.");
             _client.SetStatus(new XMPPEngineer.Im.Status(XMPPEngineer.Im.Availability.Online, null, 10));
@@ -144,9 +145,10 @@ namespace TalroLin.Signalling
 
         private void CreateClient(int port)
         {
+            XmppClient client = null;
             try
             {
-                var client = new XmppClient(KHostname, username_, password_, KServer,
+                client = new XmppClient(KHostname, username_, password_, KServer,
                     XmppClient.AvailableExtensions.Ipv6 | XmppClient.AvailableExtensions.Roster, port, true)
                 {
                     Protocols = SslProtocols.Tls12,
@@ -154,25 +156,30 @@ namespace TalroLin.Signalling
                 };
                 client.Connect();
 
-                if (_client.Connected)
+                lock (_clientLock)
                 {
-                    client.Close();
-                }
-                else
-                {
-                   _kPort = port;
-                   _client = client;
+                    if (_client.Connected)
+                    {
+                        client.Close();
+                        client.Dispose();
+                    }
+                    else
+                    {
+                       _kPort = port;
+                       _client = client;
+                    }
                 }
             }
             catch (Exception e)
             {
+                client?.Dispose();
                 _log.Warn("Could not connect to Signalling server over port " + port + ": " + e.Message);
             }
         }
 
 		public void SendOffer(string destination, string messageBody, Pipe pipe)
 		{
-			_sendAttempt = 1;
+			var sendAttempt = 1;
 			SendJsoxMessage(destination, messageBody, pipe);
 
 			var backOffTimer = new Timer
@@ -209,9 +216,9 @@ namespace TalroLin.Signalling
 				}
 
 				//send again, as Signalling package may have failed
-				if (_sendAttempt < MaxSendAttempts)
+				if (sendAttempt < MaxSendAttempts)
 				{
-					_sendAttempt++;
+					sendAttempt++;
 					var timersender = (Timer) sender;
 					foreach (string m in messagessss)
 					{
@@ -228,7 +235,7 @@ namespace TalroLin.Signalling
 
 		public void SendJsoxMessage(string destination, string messageBody, Pipe pipe, bool resending = false)
 		{
-			if (_sendAttempt == 1 && !resending)
+			if (!resending)
 			{
 				pipe.AppendMessage(messageBody);
 			}
