@@ -262,16 +262,12 @@ namespace TalroLin
             {
                 proxy.Start();
             }
-            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            catch (Exception ex)
             {
+                DeleteFileQuietly(regFilePath);
+                proxy.Dispose();
                 // ERROR_CANCELLED: the user declined the elevation prompt; the settings stay saved.
-                DeleteFileQuietly(regFilePath);
-                proxy.Dispose();
-            }
-            catch
-            {
-                DeleteFileQuietly(regFilePath);
-                proxy.Dispose();
+                if (ex is System.ComponentModel.Win32Exception win32 && win32.NativeErrorCode == 1223) return;
                 throw;
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using System.Threading.Tasks;
 using TalroLin.IPC;
 using System.Runtime.InteropServices;
 using System.Timers;
