@@ -21,7 +21,7 @@ namespace TalroLin
 
         private ObservableCollection<PC> _computers;
 
-        public ObservableCollection<PC> Computerss
+        public ObservableCollection<PC> Computers
         {
             // Created on first read, so the getter never returns null; after null is set, the next
             // read makes a new empty collection.

@@ -57,8 +57,8 @@ namespace TalroLin
             {
                 var node = new ComputerData { Name = group.groupName };
                 foreach (var computer in computers[group.groupID])
-                    node.Computerss.Add(new PC { Name = computer.ComputerName, Online = computer.Online, Computer = computer });
-                if (node.Computerss.Count > 0) nodes.Add(node);
+                    node.Computers.Add(new PC { Name = computer.ComputerName, Online = computer.Online, Computer = computer });
+                if (node.Computers.Count > 0) nodes.Add(node);
             }
             return nodes;
         }
