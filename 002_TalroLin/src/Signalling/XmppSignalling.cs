@@ -191,9 +191,9 @@ namespace TalroLin.Signalling
 
 			backOffTimer.Elapsed += delegate(object sender, ElapsedEventArgs e)
 			{
-				var messagessss = pipe.GetPendingMessages();
+				var messages = pipe.GetPendingMessages();
 				//no messages
-				if (messagessss.Count == 0)
+				if (messages.Count == 0)
 				{
 					return;
 				}
@@ -219,12 +219,11 @@ namespace TalroLin.Signalling
 				if (sendAttempt < MaxSendAttempts)
 				{
 					sendAttempt++;
-					var timersender = (Timer) sender;
-					foreach (string m in messagessss)
+					foreach (string m in messages)
 					{
 						SendJsoxMessage(destination, m, pipe, true);
 					}
-					timersender.Start();
+					((Timer) sender).Start();
 				}
 				else
 				{
