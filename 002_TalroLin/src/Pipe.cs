@@ -247,8 +247,7 @@ namespace TalroLin
                         StartViewer();
                     else
                     {
-                        var result = FocusViewerWindow();
-                        if (result == false)
+                        if (!FocusViewerWindow())
                         {
                             _connectingWindow.FocusWindow();
                             return;
@@ -325,8 +324,7 @@ namespace TalroLin
         private void Connector_MessageReceived(Object sender, MessageReceivedEventArgs e) {
             if (e.MessageData == null) return;
 
-            var line = e.MessageData;
-            ProcessViewer(line, sender);
+            ProcessViewer(e.MessageData, sender);
         }
 
         public void AnswerReceived()
