@@ -147,10 +147,10 @@ namespace TalroLin
 
         private string SetProxyPort()
         {
-            // Check if the the user has entered an address input.
-            var userAddress = txtBoxPort;
+            // Check if the the user has entered a port input.
+            var userPort = txtBoxPort;
 
-            if (userAddress == null) return "";
+            if (userPort == null) return "";
 
             // Write to the registry the entered user parameter.
             var regName = "proxy_port";
@@ -159,7 +159,7 @@ namespace TalroLin
 
             try
             {
-                regLocation = WriteRegistryKey(regName, regKeyType, userAddress.Text);
+                regLocation = WriteRegistryKey(regName, regKeyType, userPort.Text);
             }
             catch (NullReferenceException)
             {
@@ -171,10 +171,10 @@ namespace TalroLin
 
         private string SetProxyUser()
         {
-            // Check if the the user has entered an address input.
-            var userAddress = txtBoxUsername;
+            // Check if the the user has entered a user name input.
+            var userName = txtBoxUsername;
 
-            if (userAddress == null) return "";
+            if (userName == null) return "";
 
             // Write to the registry the entered user parameter.
             var regName = "proxy_user";
@@ -183,7 +183,7 @@ namespace TalroLin
 
             try
             {
-                regLocation = WriteRegistryKey(regName, regKeyType, userAddress.Text);
+                regLocation = WriteRegistryKey(regName, regKeyType, userName.Text);
             }
             catch (NullReferenceException)
             {
@@ -194,10 +194,10 @@ namespace TalroLin
 
         private string SetProxyPassword()
         {
-            // Check if the the user has entered an address input.
-            var userAddress = txtBoxPassword;
+            // Check if the the user has entered a password input.
+            var userPassword = txtBoxPassword;
 
-            if (userAddress == null) return "";
+            if (userPassword == null) return "";
 
             // Write to the registry the entered user parameter.
             var regName = "proxy_password";
@@ -206,7 +206,7 @@ namespace TalroLin
 
             try
             {
-                regLocation = WriteRegistryKey(regName, regKeyType, userAddress.Text);
+                regLocation = WriteRegistryKey(regName, regKeyType, userPassword.Text);
             }
             catch (NullReferenceException)
             {
