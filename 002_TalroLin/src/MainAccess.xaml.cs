@@ -144,7 +144,6 @@ namespace TalroLin
                             var wd = new GetCodeWindow();
                             wd.ShowDialog();
                             code = wd._txtCode;
-                            return;
                         }));
 
                         var key = client.Match2FACode(code);
@@ -167,8 +166,7 @@ namespace TalroLin
                     fakeGroup.groupID = "0";
                     fakeGroup.groupName = "[Default Group]";
                     var allGroups = new List<WordPressSharp.Models.Group>(groups) { fakeGroup };
-                    var eventArguments = new LoginArgs { User = prof, GroupList = allGroups.ToArray(), ComputerList = comps, Email = user, Password = pass};
-                    _ev = eventArguments;
+                    _ev = new LoginArgs { User = prof, GroupList = allGroups.ToArray(), ComputerList = comps, Email = user, Password = pass};
                     return true;
                 }
                 catch (XmlRpcFaultException ex)
@@ -436,12 +434,11 @@ namespace TalroLin
             optionsOpt.Header = Properties.Resources.strOptions;
             //Language change in other open windows
             var windows = OwnedWindows;
-            var count = windows.Count;
-            if(count == 0)
+            if(windows.Count == 0)
                 return;
-            var owindows = windows.OfType<ClientArea>().FirstOrDefault();
-            if (owindows != null)
-                owindows.LocalizeWindow();
+            var clientArea = windows.OfType<ClientArea>().FirstOrDefault();
+            if (clientArea != null)
+                clientArea.LocalizeWindow();
         }
 
         private void Options_Click(object sender, RoutedEventArgs e)
@@ -460,12 +457,10 @@ namespace TalroLin
         void Window_Closing(object sender, EventArgs e)
         {
             //change language
-            var windows = OwnedWindows;
-            var count = windows.Count;
-            if(count == 0)
+            if(OwnedWindows.Count == 0)
                 return;
-            var owindows = sender as OptionsWindow;
-            _lang = owindows != null ? owindows.language : null;
+            var options = sender as OptionsWindow;
+            _lang = options != null ? options.language : null;
             if (_lang == null) return;
             Thread.CurrentThread.CurrentUICulture = _lang;
             SwitchLanguage();
@@ -551,7 +546,7 @@ namespace TalroLin
             LoginButton.Visibility = Visibility.Hidden;
             var win = sender as ClientArea;
             var connState = false;
-            var x = 0;
+            var loginDone = 0;
 
             StartStopWait();
             try
@@ -561,7 +556,7 @@ namespace TalroLin
                 Task.Factory.StartNew(() =>
                 {
                     connState = Login(e.Email, e.Password);
-                    x = 1;
+                    loginDone = 1;
                 }).ContinueWith(c =>
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -585,7 +580,7 @@ namespace TalroLin
                     {
                         if (!connState) return;
                         MinHeight = 530;
-                        x = 1;
+                        loginDone = 1;
                         if (win != null && win.chkRemCred.IsChecked == true)
                         {
 
@@ -602,7 +597,7 @@ namespace TalroLin
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (x != 1 || connState) return;
+                        if (loginDone != 1 || connState) return;
                         
                         if (win == null) { return; }
         
