@@ -38,12 +38,12 @@ namespace TalroLin
         {
 
             // Online true shows "Online", false shows "Offline".
-            string isOnline = !_computer.Online ? "Offline" : "Online";
+            string status = !_computer.Online ? "Offline" : "Online";
             
              
             lblName.Text = _computer.ComputerName;
             lblHN2.Text = _computer.Hostname;
-            lblHNStatus2.Text = isOnline;
+            lblHNStatus2.Text = status;
             lblGN2.Text = _computer.GroupName;
             lblIntIP2.Text = _computer.InternalIp;
             lblExtIP2.Text = _computer.ExternalIp;
