@@ -18,7 +18,6 @@ namespace PrintPDF
                     printDocument.PrinterSettings.PrintFileName = args[0];
                     printDocument.PrinterSettings.PrinterName = printerSettings.PrinterName;
                     printDocument.DocumentName = args[0];
-                    printDocument.PrinterSettings.PrintFileName = args[0];
                     printDocument.PrintController = new StandardPrintController();
                     printDocument.Print();
                 }
